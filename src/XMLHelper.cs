@@ -1,0 +1,69 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Xml;
+using System.Xml.Serialization;
+using System.IO;
+
+namespace MqIISUtil
+{
+    public class XMLHelper
+    {
+        /// <summary>
+        /// Convert Byte[] to String
+        /// </summary>
+        /// <param name="characters"></param>
+        /// <returns></returns>
+        private static string UTF8ByteArrayToString(Byte[] characters)
+        {
+            UTF8Encoding encoding = new UTF8Encoding();
+            string constructedString = encoding.GetString(characters);
+            return (constructedString);
+        }
+
+
+        /// <summary>
+        /// Convert String to Byte[]
+        /// </summary>
+        /// <param name="pXmlString"></param>
+        /// <returns></returns>
+        private static Byte[] StringToUTF8ByteArray(string pXmlString)
+        {
+            UTF8Encoding encoding = new UTF8Encoding();
+            Byte[] byteArray = encoding.GetBytes(pXmlString);
+            return byteArray;
+        }
+
+        /// <summary>
+        /// SerializeObject
+        /// </summary>
+        /// <param name="obj"></param>
+        /// <returns></returns>  
+        public static string SerializeObject<T>(T obj)
+        {
+            // XmlTextWriter with Encoding.UTF8 may write a byte-order mark, which GetString keeps
+            // as a leading character in the result.
+            MemoryStream memoryStream = new MemoryStream();
+            XmlSerializer xs = new XmlSerializer(typeof(T));
+            XmlTextWriter textWriter = new XmlTextWriter(memoryStream, Encoding.UTF8);
+            xs.Serialize(textWriter, obj);
+            // The writer is not flushed before reading the stream; ToArray returns what has
+            // reached it.
+            return UTF8ByteArrayToString(((MemoryStream)textWriter.BaseStream).ToArray());
+        }
+
+        /// <summary>
+        /// DeserializeObject
+        /// </summary>
+        /// <param name="xml"></param>
+        /// <returns></returns>  
+        public static T DeserializeObject<T>(string xml)
+        {
+            // Reads straight from the memory stream; the input is first encoded as UTF-8 bytes.
+            XmlSerializer ser = new XmlSerializer(typeof(T));
+            MemoryStream memoryStream = new MemoryStream(StringToUTF8ByteArray(xml));
+            XmlTextWriter xmlWriter = new XmlTextWriter(memoryStream, Encoding.UTF8);
+            return (T)ser.Deserialize(memoryStream);
+        }
+    }
+}
