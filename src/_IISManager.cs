@@ -3,8 +3,10 @@ using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 using Microsoft.Web.Administration;
 using System.ServiceProcess;
-
-using MqUtilsNET;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Microsoft.Win32;
 
 namespace MqIISUtil
 {
@@ -108,6 +110,181 @@ namespace MqIISUtil
         bool ExecuteConfigIISBat(string BatchFile);
         [DispId(39)]
         void ReadConfigAndCommit(string ConfigPathFileName);
+    }
+    #endregion
+
+    #region IISManager class
+
+    /// <summary>
+    /// Sets up IIS through its configuration API; changes stay staged until Commit.
+    /// </summary>
+    [ComVisible(true)]
+    [GuidAttribute("5C0B3E4D-8F1A-4C6B-9E27-3D5A1F8B6C42")]
+    [ProgId("MqIISUtil.IISManager")]
+    [ClassInterface(ClassInterfaceType.None)]
+    public class IISManager : _IISManager
+    {
+        private const string Anonymous = "system.webServer/security/authentication/anonymousAuthentication";
+        private const string Windows = "system.webServer/security/authentication/windowsAuthentication";
+        private ServerManager serverManager;
+
+        public void Init() => this.serverManager = new ServerManager();
+        public void Init(string ServerName) => this.serverManager = ServerManager.OpenRemote(ServerName);
+
+        public bool Commit()
+        {
+            try
+            {
+                this.serverManager.CommitChanges();
+                Trace.WriteLine("Committed");
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError("Commit failed: " + ex.Message);
+                return false;
+            }
+        }
+
+        public void CreateSite(string SiteName, string PhysicalLocation, int Port)
+        {
+            this.serverManager.Sites.Add(SiteName, PhysicalLocation, Port);
+            Trace.WriteLine("Created site " + SiteName);
+        }
+
+        public object[] GetSites() => this.serverManager.Sites.Select(s => (object)s.Name).ToArray();
+        public object[] GetSitesByID() => this.serverManager.Sites.Select(s => (object)(int)s.Id).ToArray();
+        public string GetSiteName(int SiteID) => this.serverManager.Sites.Find(s => s.Id == SiteID)?.Name ?? "";
+
+        public void CreateApplicationPool(string ApplicationPoolName, string RuntimeVerion, bool IsClassic)
+        {
+            ApplicationPool pool = this.serverManager.ApplicationPools[ApplicationPoolName] ?? this.serverManager.ApplicationPools.Add(ApplicationPoolName);
+            pool.ManagedRuntimeVersion = RuntimeVerion;
+            pool.ManagedPipelineMode = IsClassic ? ManagedPipelineMode.Classic : ManagedPipelineMode.Integrated;
+            Trace.WriteLine("Set up pool " + ApplicationPoolName);
+        }
+
+        public void AssignSiteAppPool(string SiteName, string ApplicationPoolName)
+        {
+            this.Application(SiteName, "").ApplicationPoolName = ApplicationPoolName;
+            Trace.WriteLine("Assigned pool " + ApplicationPoolName + " to " + SiteName);
+        }
+
+        public void CreateApplication(string SiteName, string ApplicationName, string PhysicalPath)
+        {
+            this.serverManager.Sites[SiteName].Applications.Add("/" + ApplicationName, PhysicalPath);
+            Trace.WriteLine("Created application " + ApplicationName);
+        }
+
+        public void CreateVirtualDirectory(string SiteName, string VirtualDirectoryName, string VirtualDirectoryPhysicalLocation)
+        {
+            this.Application(SiteName, "").VirtualDirectories.Add("/" + VirtualDirectoryName, VirtualDirectoryPhysicalLocation);
+            Trace.WriteLine("Created virtual directory " + VirtualDirectoryName);
+        }
+
+        public bool ApplicationExists(string SiteName, string ApplicationName) => this.Application(SiteName, ApplicationName) != null;
+        public bool VirtualDirectoryExists(string SiteName, string VirtualDirectoryName) => this.Application(SiteName, "")?.VirtualDirectories["/" + VirtualDirectoryName] != null;
+        public bool ApplicationOrVirtualDirectoryExists(string SiteName, string Name) => this.ApplicationExists(SiteName, Name) || this.VirtualDirectoryExists(SiteName, Name);
+        public string GetPhysicalPath(int SiteID, string ApplicationName) => this.Application(this.GetSiteName(SiteID), ApplicationName).VirtualDirectories["/"].PhysicalPath;
+
+        public void SetAnonymousUser(string Location, string Username, string Password, bool PasswordEncrytped)
+        {
+            this.GetSection(Anonymous, Location)["userName"] = Username;
+            this.GetSection(Anonymous, Location)["password"] = Password;
+            Trace.WriteLine("Anonymous user at " + Location + ": " + Username);
+        }
+
+        public void EnableAnonymousUser(string Location) => this.SetEnabled(Anonymous, Location, true);
+        public void DisableAnonymousUser(string Location) => this.SetEnabled(Anonymous, Location, false);
+        public void EnableWindowsAuthentication(string Location) => this.SetEnabled(Windows, Location, true);
+        public void DisableWindowsAuthentication(string Location) => this.SetEnabled(Windows, Location, false);
+        public string GetAnonymousUsername(int SiteID, string ApplicationName) => (string)this.GetSection(Anonymous, this.GetSiteName(SiteID) + "/" + ApplicationName)["userName"];
+        public string GetAnonymousPassword(int SiteID, string ApplicationName) => (string)this.GetSection(Anonymous, this.GetSiteName(SiteID) + "/" + ApplicationName)["password"];
+
+        public bool AddDefaultDocumentToApplication(string SiteName, string ApplicationName, string DocumentName)
+        {
+            ConfigurationElementCollection files = this.DefaultDocuments(SiteName + "/" + ApplicationName);
+            if (files.Any(f => (string)f["value"] == DocumentName))
+                return false;
+            ConfigurationElement document = files.CreateElement("add");
+            document["value"] = DocumentName;
+            files.AddAt(0, document);
+            Trace.WriteLine("Added default document " + DocumentName + " to " + ApplicationName);
+            return true;
+        }
+
+        public object[] GetDefaultDocs(int SiteID, string ApplicationName) => this.DefaultDocuments(this.GetSiteName(SiteID) + "/" + ApplicationName).Select(f => f["value"]).ToArray();
+        public string GetDefaultDoc(int SiteID, string ApplicationName) => (string)this.GetDefaultDocs(SiteID, ApplicationName).FirstOrDefault() ?? "";
+
+        public string GetURL(int SiteID, string ApplicationName, bool ReturnDefaultDoc)
+        {
+            Binding binding = this.serverManager.Sites[this.GetSiteName(SiteID)].Bindings[0];
+            string[] parts = binding.BindingInformation.Split(':');
+            string url = binding.Protocol + "://" + (parts[2] == "" ? "localhost" : parts[2]) + ":" + parts[1] + "/" + ApplicationName;
+            string document = ReturnDefaultDoc ? this.GetDefaultDoc(SiteID, ApplicationName) : "";
+            return document == "" ? url : url.TrimEnd('/') + "/" + document;
+        }
+
+        public void EnableOverride(string Configuartion)
+        {
+            this.serverManager.GetApplicationHostConfiguration().GetSection(Configuartion).OverrideMode = OverrideMode.Allow;
+            Trace.WriteLine("Unlocked " + Configuartion);
+        }
+
+        public void EnableOverride(string Configuartion, string SiteName)
+        {
+            this.GetSection(Configuartion, SiteName).OverrideMode = OverrideMode.Allow;
+            Trace.WriteLine("Unlocked " + Configuartion + " at " + SiteName);
+        }
+
+        public int GetIISMajorVersion() => this.GetIISVersion().Major;
+        public string GetDefaultWAMUserName() => this.GetIISMajorVersion() >= 7 ? "IUSR" : "IUSR_" + Environment.MachineName;
+        public bool IsW3SVCInstalled() => ServiceController.GetServices().Any(s => s.ServiceName == "W3SVC");
+
+        public bool ExecuteConfigIISBat(string BatchFile)
+        {
+            try
+            {
+                Process process = Process.Start(new ProcessStartInfo(BatchFile) { UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(Path.GetFullPath(BatchFile)) });
+                process.WaitForExit();
+                Trace.WriteLine(BatchFile + " exited with " + process.ExitCode);
+                return process.ExitCode == 0;
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError(BatchFile + ": " + ex.Message);
+                return false;
+            }
+        }
+
+        public void EnableLoggingToFile(string LogFilePathFileName)
+        {
+            Trace.Listeners.Add(new TextWriterTraceListener(LogFilePathFileName));
+            Trace.AutoFlush = true;
+        }
+
+        public void EnableLoggingToEventLog() => Trace.Listeners.Add(new MqEventLogTraceListener());
+
+        public void ReadConfig(string ConfigPathFileName) => throw new NotImplementedException();
+        public void ReadConfigAndCommit(string ConfigPathFileName) => throw new NotImplementedException();
+        public void WriteConfig(string ConfigPathFileName) => throw new NotImplementedException();
+        public void ReadVDInfo(object mqVDInfoClassObj, bool CreateAppPool = false) => throw new NotImplementedException();
+
+        private Application Application(string SiteName, string ApplicationName) => this.serverManager.Sites[SiteName]?.Applications["/" + ApplicationName];
+        private ConfigurationSection GetSection(string SectionPath, string Location) => this.serverManager.GetApplicationHostConfiguration().GetSection(SectionPath, Location.TrimEnd('/'));
+        private ConfigurationElementCollection DefaultDocuments(string Location) => this.GetSection("system.webServer/defaultDocument", Location).GetCollection("files");
+
+        private void SetEnabled(string SectionPath, string Location, bool Enabled)
+        {
+            this.GetSection(SectionPath, Location)["enabled"] = Enabled;
+            Trace.WriteLine(SectionPath + " at " + Location + " enabled: " + Enabled);
+        }
+
+        private Version GetIISVersion()
+        {
+            RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\InetStp");
+            return key == null ? new Version(0, 0) : new Version(Convert.ToInt32(key.GetValue("MajorVersion")), Convert.ToInt32(key.GetValue("MinorVersion")));
+        }
     }
     #endregion
 }
