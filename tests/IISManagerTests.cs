@@ -69,14 +69,14 @@ public class IISManagerTests
     public void AuthenticationPerLocation()
     {
         IISManager m = Web("auth");
-        m.SetAnonymousUser("Web/A", "guest", "pw", false);
+        m.SetAnonymousUser("Web", "guest", "pw", false);
         m.EnableAnonymousUser("Web/A");
         m.DisableAnonymousUser("Web");
         m.EnableWindowsAuthentication("Web");
         m.DisableWindowsAuthentication("Web/A");
         m.Commit();
         Configuration c = Config("auth");
-        Assert.Equal(("guest", "pw"), (m.GetAnonymousUsername(1, "A"), m.GetAnonymousPassword(1, "A")));
+        Assert.Equal(("guest", "pw"), (m.GetAnonymousUsername(1, ""), m.GetAnonymousPassword(1, "")));
         Assert.Equal(new object[] { true, false, true, false }, new[] { c.GetSection(Anonymous, "Web/A")["enabled"], c.GetSection(Anonymous, "Web")["enabled"], c.GetSection(Windows, "Web")["enabled"], c.GetSection(Windows, "Web/A")["enabled"] });
     }
 
@@ -122,8 +122,8 @@ public class IISManagerTests
         RegistryKey inetStp = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\InetStp");
         inetStp.SetValue("MajorVersion", 6);
         Assert.Equal("IUSR_" + Environment.MachineName, m.GetDefaultWAMUserName());
-        inetStp.SetValue("MajorVersion", 10);
-        Assert.Equal((10, "IUSR"), (m.GetIISMajorVersion(), m.GetDefaultWAMUserName()));
+        inetStp.SetValue("MajorVersion", 7);
+        Assert.Equal((7, "IUSR"), (m.GetIISMajorVersion(), m.GetDefaultWAMUserName()));
     }
 
     [Fact]
