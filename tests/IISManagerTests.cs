@@ -110,7 +110,8 @@ public class IISManagerTests
         IISManager m = Web("commit");
         Assert.True(m.Commit());
         m.CreateSite("Later", "/later", 81);
-        Assert.Single(ServerManager.OpenRemote("commit").Sites);
+        m.Init("commit");
+        Assert.Single(m.GetSites());
         Assert.False(new IISManager().Commit());
     }
 
