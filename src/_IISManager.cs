@@ -127,6 +127,7 @@ namespace MqIISUtil
         private const string Anonymous = "system.webServer/security/authentication/anonymousAuthentication";
         private const string Windows = "system.webServer/security/authentication/windowsAuthentication";
         private ServerManager serverManager;
+        private MqIISConfig config = new MqIISConfig();
 
         public void Init() => this.serverManager = new ServerManager();
         public void Init(string ServerName) => this.serverManager = ServerManager.OpenRemote(ServerName);
@@ -136,7 +137,6 @@ namespace MqIISUtil
             try
             {
                 this.serverManager.CommitChanges();
-                Trace.WriteLine("Committed");
                 return true;
             }
             catch (Exception ex)
@@ -146,12 +146,7 @@ namespace MqIISUtil
             }
         }
 
-        public void CreateSite(string SiteName, string PhysicalLocation, int Port)
-        {
-            this.serverManager.Sites.Add(SiteName, PhysicalLocation, Port);
-            Trace.WriteLine("Created site " + SiteName);
-        }
-
+        public void CreateSite(string SiteName, string PhysicalLocation, int Port) => this.serverManager.Sites.Add(SiteName, PhysicalLocation, Port);
         public object[] GetSites() => this.serverManager.Sites.Select(s => (object)s.Name).ToArray();
         public object[] GetSitesByID() => this.serverManager.Sites.Select(s => (object)(int)s.Id).ToArray();
         public string GetSiteName(int SiteID) => this.serverManager.Sites.Find(s => s.Id == SiteID)?.Name ?? "";
@@ -161,27 +156,11 @@ namespace MqIISUtil
             ApplicationPool pool = this.serverManager.ApplicationPools[ApplicationPoolName] ?? this.serverManager.ApplicationPools.Add(ApplicationPoolName);
             pool.ManagedRuntimeVersion = RuntimeVerion;
             pool.ManagedPipelineMode = IsClassic ? ManagedPipelineMode.Classic : ManagedPipelineMode.Integrated;
-            Trace.WriteLine("Set up pool " + ApplicationPoolName);
         }
 
-        public void AssignSiteAppPool(string SiteName, string ApplicationPoolName)
-        {
-            this.Application(SiteName, "").ApplicationPoolName = ApplicationPoolName;
-            Trace.WriteLine("Assigned pool " + ApplicationPoolName + " to " + SiteName);
-        }
-
-        public void CreateApplication(string SiteName, string ApplicationName, string PhysicalPath)
-        {
-            this.serverManager.Sites[SiteName].Applications.Add("/" + ApplicationName, PhysicalPath);
-            Trace.WriteLine("Created application " + ApplicationName);
-        }
-
-        public void CreateVirtualDirectory(string SiteName, string VirtualDirectoryName, string VirtualDirectoryPhysicalLocation)
-        {
-            this.Application(SiteName, "").VirtualDirectories.Add("/" + VirtualDirectoryName, VirtualDirectoryPhysicalLocation);
-            Trace.WriteLine("Created virtual directory " + VirtualDirectoryName);
-        }
-
+        public void AssignSiteAppPool(string SiteName, string ApplicationPoolName) => this.Application(SiteName, "").ApplicationPoolName = ApplicationPoolName;
+        public void CreateApplication(string SiteName, string ApplicationName, string PhysicalPath) => this.serverManager.Sites[SiteName].Applications.Add("/" + ApplicationName, PhysicalPath);
+        public void CreateVirtualDirectory(string SiteName, string VirtualDirectoryName, string VirtualDirectoryPhysicalLocation) => this.Application(SiteName, "").VirtualDirectories.Add("/" + VirtualDirectoryName, VirtualDirectoryPhysicalLocation);
         public bool ApplicationExists(string SiteName, string ApplicationName) => this.Application(SiteName, ApplicationName) != null;
         public bool VirtualDirectoryExists(string SiteName, string VirtualDirectoryName) => this.Application(SiteName, "")?.VirtualDirectories["/" + VirtualDirectoryName] != null;
         public bool ApplicationOrVirtualDirectoryExists(string SiteName, string Name) => this.ApplicationExists(SiteName, Name) || this.VirtualDirectoryExists(SiteName, Name);
@@ -191,7 +170,6 @@ namespace MqIISUtil
         {
             this.GetSection(Anonymous, Location)["userName"] = Username;
             this.GetSection(Anonymous, Location)["password"] = Password;
-            Trace.WriteLine("Anonymous user at " + Location + ": " + Username);
         }
 
         public void EnableAnonymousUser(string Location) => this.SetEnabled(Anonymous, Location, true);
@@ -209,7 +187,6 @@ namespace MqIISUtil
             ConfigurationElement document = files.CreateElement("add");
             document["value"] = DocumentName;
             files.AddAt(0, document);
-            Trace.WriteLine("Added default document " + DocumentName + " to " + ApplicationName);
             return true;
         }
 
@@ -225,17 +202,8 @@ namespace MqIISUtil
             return document == "" ? url : url.TrimEnd('/') + "/" + document;
         }
 
-        public void EnableOverride(string Configuartion)
-        {
-            this.serverManager.GetApplicationHostConfiguration().GetSection(Configuartion).OverrideMode = OverrideMode.Allow;
-            Trace.WriteLine("Unlocked " + Configuartion);
-        }
-
-        public void EnableOverride(string Configuartion, string SiteName)
-        {
-            this.GetSection(Configuartion, SiteName).OverrideMode = OverrideMode.Allow;
-            Trace.WriteLine("Unlocked " + Configuartion + " at " + SiteName);
-        }
+        public void EnableOverride(string Configuartion) => this.serverManager.GetApplicationHostConfiguration().GetSection(Configuartion).OverrideMode = OverrideMode.Allow;
+        public void EnableOverride(string Configuartion, string SiteName) => this.GetSection(Configuartion, SiteName).OverrideMode = OverrideMode.Allow;
 
         public int GetIISMajorVersion() => this.GetIISVersion().Major;
         public string GetDefaultWAMUserName() => this.GetIISMajorVersion() >= 7 ? "IUSR" : "IUSR_" + Environment.MachineName;
@@ -265,20 +233,97 @@ namespace MqIISUtil
 
         public void EnableLoggingToEventLog() => Trace.Listeners.Add(new MqEventLogTraceListener());
 
-        public void ReadConfig(string ConfigPathFileName) => throw new NotImplementedException();
-        public void ReadConfigAndCommit(string ConfigPathFileName) => throw new NotImplementedException();
-        public void WriteConfig(string ConfigPathFileName) => throw new NotImplementedException();
-        public void ReadVDInfo(object mqVDInfoClassObj, bool CreateAppPool = false) => throw new NotImplementedException();
+        public void ReadConfig(string ConfigPathFileName)
+        {
+            this.config = XMLHelper.DeserializeObject<MqIISConfig>(File.ReadAllText(ConfigPathFileName));
+            if (this.config.ServerName != "")
+                this.Init(this.config.ServerName);
+            this.config.MqOverrides.ForEach(this.EnableOverride);
+            this.config.MqApplicationPools.ForEach(this.SetUp);
+            foreach (MqApplication application in this.config.MqApplicationsRemove)
+            {
+                string site = this.SiteOf(application.SiteID, application.SiteName);
+                foreach (string suffix in Suffixes(application.Instances))
+                {
+                    Application existing = this.Application(site, application.Name + suffix);
+                    if (existing != null)
+                        this.serverManager.Sites[site].Applications.Remove(existing);
+                }
+            }
+            this.config.MqApplications.ForEach(this.SetUp);
+            this.config.MqVirtualDirectories.ForEach(this.SetUp);
+        }
+
+        public void ReadConfigAndCommit(string ConfigPathFileName)
+        {
+            this.ReadConfig(ConfigPathFileName);
+            this.Commit();
+        }
+
+        public void WriteConfig(string ConfigPathFileName) => File.WriteAllText(ConfigPathFileName, XMLHelper.SerializeObject(this.config));
+
+        public void ReadVDInfo(object mqVDInfoClassObj, bool CreateAppPool = false)
+        {
+            MqApplication application = (MqApplication)((MqApplication)mqVDInfoClassObj).Clone();
+            if (CreateAppPool)
+            {
+                MqApplicationPool pool = new MqApplicationPool { Name = application.AppPoolName };
+                this.config.MqApplicationPools.Add(pool);
+                this.SetUp(pool);
+            }
+            this.config.MqApplications.Add(application);
+            this.SetUp(application);
+        }
 
         private Application Application(string SiteName, string ApplicationName) => this.serverManager.Sites[SiteName]?.Applications["/" + ApplicationName];
         private ConfigurationSection GetSection(string SectionPath, string Location) => this.serverManager.GetApplicationHostConfiguration().GetSection(SectionPath, Location.TrimEnd('/'));
         private ConfigurationElementCollection DefaultDocuments(string Location) => this.GetSection("system.webServer/defaultDocument", Location).GetCollection("files");
 
-        private void SetEnabled(string SectionPath, string Location, bool Enabled)
+        private void SetEnabled(string SectionPath, string Location, bool Enabled) => this.GetSection(SectionPath, Location)["enabled"] = Enabled;
+
+        private void SetUp(MqApplicationPool pool)
         {
-            this.GetSection(SectionPath, Location)["enabled"] = Enabled;
-            Trace.WriteLine(SectionPath + " at " + Location + " enabled: " + Enabled);
+            foreach (string suffix in Suffixes(pool.Instances))
+                this.CreateApplicationPool(pool.Name + suffix, pool.Runtime, pool.IsClassic);
         }
+
+        private void SetUp(MqApplication application)
+        {
+            string site = this.SiteOf(application.SiteID, application.SiteName);
+            foreach (string suffix in Suffixes(application.Instances))
+            {
+                string name = application.Name + suffix;
+                if (!this.ApplicationExists(site, name))
+                    this.CreateApplication(site, name, application.PhysicalLocation);
+                if (application.AppPoolName != "")
+                    this.Application(site, name).ApplicationPoolName = application.AppPoolName + (application.CreateAppPoolInstances ? suffix : "");
+                if (application.AnonymousUsername != "")
+                {
+                    this.SetAnonymousUser(site + "/" + name, application.AnonymousUsername, application.AnonymousPassword, application.AnonymousPasswordEncrypted);
+                    this.EnableAnonymousUser(site + "/" + name);
+                }
+                if (application.WindowsAuthentication == true)
+                    this.EnableWindowsAuthentication(site + "/" + name);
+                if (application.WindowsAuthentication == false)
+                    this.DisableWindowsAuthentication(site + "/" + name);
+                if (application.DefaultDoc != "")
+                    this.AddDefaultDocumentToApplication(site, name, application.DefaultDoc);
+            }
+        }
+
+        private void SetUp(MqVirtualDirectory directory)
+        {
+            VirtualDirectoryCollection directories = this.Application(this.SiteOf(directory.SiteID, directory.SiteName), directory.ApplicationName).VirtualDirectories;
+            foreach (string suffix in Suffixes(directory.Instances))
+            {
+                if (directories["/" + directory.Name + suffix] == null)
+                    directories.Add("/" + directory.Name + suffix, directory.PhysicalLocation);
+            }
+        }
+
+        private string SiteOf(int? SiteID, string SiteName) => SiteID == null ? SiteName : this.GetSiteName(SiteID.Value);
+
+        private static string[] Suffixes(int Instances) => Instances == 0 ? new[] { "" } : Enumerable.Range(1, Instances).Select(i => i.ToString()).ToArray();
 
         private Version GetIISVersion()
         {

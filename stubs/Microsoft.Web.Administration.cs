@@ -1,9 +1,6 @@
-// Stand-in for IIS's configuration API: state in memory, a copy of it kept per server name by CommitChanges.
-using System;
-using System.Collections;
+// Stand-in for IIS's configuration API: one live state in memory per server name.
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace Microsoft.Web.Administration;
 
@@ -12,42 +9,22 @@ public enum OverrideMode { Inherit, Allow }
 
 public class ServerManager
 {
-    private static readonly Dictionary<string, Host> committed = new Dictionary<string, Host>();
-    private readonly string serverName;
-    private readonly Host host = new Host();
+    private static readonly Dictionary<string, Host> hosts = new Dictionary<string, Host>();
+    private readonly Host host;
 
     public ServerManager() : this("")
     {
     }
 
-    private ServerManager(string serverName)
-    {
-        this.serverName = serverName;
-        if (committed.ContainsKey(serverName))
-            this.host = (Host)Copy(committed[serverName]);
-    }
+    private ServerManager(string serverName) => this.host = ConfigurationElement.Get(hosts, serverName);
 
     public static ServerManager OpenRemote(string serverName) => new ServerManager(serverName);
     public SiteCollection Sites => this.host.Sites;
     public ApplicationPoolCollection ApplicationPools => this.host.ApplicationPools;
     public Configuration GetApplicationHostConfiguration() => this.host.Configuration;
-    public void CommitChanges() => committed[this.serverName] = (Host)Copy(this.host);
 
-    private static object Copy(object value)
+    public void CommitChanges()
     {
-        if (value == null || value is string || value.GetType().IsValueType)
-            return value;
-        object copy = Activator.CreateInstance(value.GetType());
-        if (value is IDictionary dictionary)
-            foreach (DictionaryEntry entry in dictionary)
-                ((IDictionary)copy)[entry.Key] = Copy(entry.Value);
-        else if (value is IList list)
-            foreach (object item in list)
-                ((IList)copy).Add(Copy(item));
-        else
-            foreach (FieldInfo field in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                field.SetValue(copy, Copy(field.GetValue(value)));
-        return copy;
     }
 
     private class Host
@@ -116,11 +93,7 @@ public class Site
     public string Name;
     public long Id;
     public ApplicationCollection Applications = new ApplicationCollection();
-    public BindingCollection Bindings = new BindingCollection();
-}
-
-public class BindingCollection : List<Binding>
-{
+    public List<Binding> Bindings = new List<Binding>();
 }
 
 public class Binding
