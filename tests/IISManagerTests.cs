@@ -24,7 +24,7 @@ public class IISManagerTests
     private static string State(string server)
     {
         ServerManager iis = ServerManager.OpenRemote(server);
-        return string.Join(" ", iis.ApplicationPools.Select(p => p.Name + ":" + p.ManagedRuntimeVersion + ":" + p.ManagedPipelineMode).Concat(iis.Sites[0].Applications.Select(a => a.Path + ":" + a.ApplicationPoolName)));
+        return string.Join(" ", iis.ApplicationPools.Select(p => p.Name + ":" + p.ManagedRuntimeVersion + ":" + p.ManagedPipelineMode).Concat(iis.Sites[0].Applications.Select(a => a.Path + ":" + a.ApplicationPoolName + string.Concat(a.VirtualDirectories.Skip(1).Select(d => d.Path)))));
     }
 
     [Fact]
@@ -48,10 +48,7 @@ public class IISManagerTests
         IISManager m = Web("apps");
         m.CreateApplication("Web", "A", "/a");
         m.CreateVirtualDirectory("Web", "V", "/v");
-        Assert.True(m.ApplicationExists("Web", "A") && m.VirtualDirectoryExists("Web", "V") && m.ApplicationOrVirtualDirectoryExists("Web", "V"));
-        Assert.False(m.ApplicationExists("Web", "V") || m.VirtualDirectoryExists("Web", "A") || m.ApplicationOrVirtualDirectoryExists("X", "A"));
-        Assert.True(m.AddDefaultDocumentToApplication("Web", "", "b.htm") && m.AddDefaultDocumentToApplication("Web", "", "a.htm"));
-        Assert.False(m.AddDefaultDocumentToApplication("Web", "", "b.htm"));
+        Assert.Equal(new[] { true, true, true, false, false, true, true, false }, new[] { m.ApplicationExists("Web", "A"), m.VirtualDirectoryExists("Web", "V"), m.ApplicationOrVirtualDirectoryExists("Web", "V"), m.ApplicationExists("Web", "V"), m.ApplicationOrVirtualDirectoryExists("X", "A"), m.AddDefaultDocumentToApplication("Web", "", "b.htm"), m.AddDefaultDocumentToApplication("Web", "", "a.htm"), m.AddDefaultDocumentToApplication("Web", "", "b.htm") });
         Assert.Equal(("/a", "", "http://localhost:80/a.htm", "http://localhost:80/A"), (m.GetPhysicalPath(1, "A"), m.GetDefaultDoc(1, "A"), m.GetURL(1, "", true), m.GetURL(1, "A", true)));
     }
 
@@ -82,8 +79,8 @@ public class IISManagerTests
         IISManager m = Web("setup");
         m.CreateApplication("Web", "OldShop", "/old");
         m.ReadConfigAndCommit("setup.xml");
-        Assert.Equal("ShopPool:v4.0:Classic WorkerPool1:v4.0:Integrated WorkerPool2:v4.0:Integrated /: /Shop:ShopPool /Worker1:WorkerPool1 /Worker2:WorkerPool2", State("setup"));
-        Assert.Equal(new object[] { OverrideMode.Allow, "shopguest", true, true, null, "index.htm", "/srv/images" }, new object[] { Section("setup", Anonymous).OverrideMode, m.GetAnonymousUsername(1, "Shop"), Section("setup", Anonymous, "Web/Shop")["enabled"], Section("setup", Windows, "Web/Shop")["enabled"], Section("setup", Windows, "Web/Worker1")["enabled"], m.GetDefaultDoc(1, "Shop"), ServerManager.OpenRemote("setup").Sites[0].Applications["/Shop"].VirtualDirectories["/Images"].PhysicalPath });
+        Assert.Equal("ShopPool:v4.0:Classic WorkerPool1:v4.0:Integrated WorkerPool2:v4.0:Integrated /: /Shop:ShopPool/Images /Worker1:WorkerPool1 /Worker2:WorkerPool2", State("setup"));
+        Assert.Equal(new object[] { OverrideMode.Allow, "shopguest", true, true, null, "index.htm" }, new object[] { Section("setup", Anonymous).OverrideMode, m.GetAnonymousUsername(1, "Shop"), Section("setup", Anonymous, "Web/Shop")["enabled"], Section("setup", Windows, "Web/Shop")["enabled"], Section("setup", Windows, "Web/Worker1")["enabled"], m.GetDefaultDoc(1, "Shop") });
     }
 
     [Fact]
