@@ -41,11 +41,9 @@ namespace MqIISUtil
         /// <returns></returns>  
         public static string SerializeObject<T>(T obj)
         {
-            // XmlTextWriter with Encoding.UTF8 may write a byte-order mark, which GetString keeps
-            // as a leading character in the result.
             MemoryStream memoryStream = new MemoryStream();
             XmlSerializer xs = new XmlSerializer(typeof(T));
-            XmlTextWriter textWriter = new XmlTextWriter(memoryStream, Encoding.UTF8);
+            XmlTextWriter textWriter = new XmlTextWriter(memoryStream, new UTF8Encoding(false));
             xs.Serialize(textWriter, obj);
             // The writer is not flushed before reading the stream; ToArray returns what has
             // reached it.

@@ -97,6 +97,6 @@ public class IISManagerTests
         m.ReadVDInfo(b);
         m.WriteConfig("written.xml");
         MqIISConfig written = XMLHelper.DeserializeObject<MqIISConfig>(File.ReadAllText("written.xml"));
-        Assert.Equal(("read", "B C", "P:v4.0:Integrated /: /B1:P /B2:P /C1:Q /C2:Q", false), (written.ServerName, string.Join(" ", written.MqApplications.Select(a => a.Name)), State("read"), Section("read", Windows, "Web/C2")["enabled"]));
+        Assert.Equal(((byte)'<', "read", "B C", "P:v4.0:Integrated /: /B1:P /B2:P /C1:Q /C2:Q", false), (File.ReadAllBytes("written.xml")[0], written.ServerName, string.Join(" ", written.MqApplications.Select(a => a.Name)), State("read"), Section("read", Windows, "Web/C2")["enabled"]));
     }
 }
