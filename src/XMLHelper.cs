@@ -17,8 +17,7 @@ namespace MqIISUtil
         private static string UTF8ByteArrayToString(Byte[] characters)
         {
             UTF8Encoding encoding = new UTF8Encoding();
-            string constructedString = encoding.GetString(characters);
-            return (constructedString);
+            return encoding.GetString(characters);
         }
 
 
@@ -30,8 +29,7 @@ namespace MqIISUtil
         private static Byte[] StringToUTF8ByteArray(string pXmlString)
         {
             UTF8Encoding encoding = new UTF8Encoding();
-            Byte[] byteArray = encoding.GetBytes(pXmlString);
-            return byteArray;
+            return encoding.GetBytes(pXmlString);
         }
 
         /// <summary>
@@ -47,7 +45,7 @@ namespace MqIISUtil
             xs.Serialize(textWriter, obj);
             // The writer is not flushed before reading the stream; ToArray returns what has
             // reached it.
-            return UTF8ByteArrayToString(((MemoryStream)textWriter.BaseStream).ToArray());
+            return UTF8ByteArrayToString(memoryStream.ToArray());
         }
 
         /// <summary>
@@ -60,7 +58,6 @@ namespace MqIISUtil
             // Reads straight from the memory stream; the input is first encoded as UTF-8 bytes.
             XmlSerializer ser = new XmlSerializer(typeof(T));
             MemoryStream memoryStream = new MemoryStream(StringToUTF8ByteArray(xml));
-            XmlTextWriter xmlWriter = new XmlTextWriter(memoryStream, Encoding.UTF8);
             return (T)ser.Deserialize(memoryStream);
         }
     }
